@@ -1,0 +1,52 @@
+/*
+ * Gathers all data fed to it and takes one SHA-1 hash at finalisation, after which the buffer is
+ * cleared for reuse.
+ */
+using System.Security.Cryptography;
+
+namespace Jallavik.Shared.Common.Crypto
+{
+    internal class ECryptoSHAHash
+    {
+        private byte[] m_data;
+
+        public void Update(byte[] data)
+        {
+            if (m_data == null)
+            {
+                // The first array is kept by reference, not copied, so the caller must not change
+                // it before finalising. Later inputs are appended to a resized copy.
+                m_data = data;
+                return;
+            }
+            System.Array.Resize<byte>(ref m_data, m_data.Length + data.Length);
+            ECryptoHelper.CopyBytes(data, 0, data.Length, ref m_data, m_data.Length - data.Length);
+        }
+
+        public byte[] Final()
+        {
+            SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider();
+            byte[] result = sHA1CryptoServiceProvider.ComputeHash(m_data, 0, m_data.Length);
+            Restart();
+            return result;
+        }
+
+        /// <summary>
+        /// Sizes above 20 are padded with zero bytes, and smaller sizes truncate the digest. At
+        /// least one Update must come first.
+        /// </summary>
+        public byte[] TruncatedFinal(int iSize)
+        {
+            SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider();
+            byte[] array = sHA1CryptoServiceProvider.ComputeHash(m_data, 0, m_data.Length);
+            Restart();
+            System.Array.Resize<byte>(ref array, iSize);
+            return array;
+        }
+
+        public void Restart()
+        {
+            m_data = null;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Jallavik.Shared.Common.Crypto;
+
+/// <summary>
+/// Selects whether a cipher operation encrypts or decrypts.
+/// </summary>
+internal enum CipherDir
+{
+    ENCRYPTION,
+    DECRYPTION
+}

@@ -1,0 +1,7 @@
+namespace MeltaRen
+{
+    class WelroRiaMapping
+    {
+        private WelroRiaMapping() { }
+    }
+}
