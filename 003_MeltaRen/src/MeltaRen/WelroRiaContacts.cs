@@ -117,7 +117,7 @@ namespace MeltaRen
 
         public IECOMContact GetFirst()
         {
-            if (!WelroRiaSettings.Instance.SkipHeader) ReadHeader(_mapHeader);
+            if (WelroRiaSettings.Instance.SkipHeader) ReadHeader(_mapHeader);
             if (EndOfData) return null;
             else return GetNext();
         }

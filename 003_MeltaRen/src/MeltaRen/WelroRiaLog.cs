@@ -20,7 +20,6 @@ namespace MeltaRen
             System.Diagnostics.Trace.WriteLine(ex.Message);
             NLogger.Trace(ex);
             LastError = ex.Message;
-            throw ex;
         }
         internal static void MalformattedLine(MalformedLineException ex)
         {

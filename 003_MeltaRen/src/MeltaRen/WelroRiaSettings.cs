@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using System.Xml.XPath;
@@ -60,7 +61,7 @@ namespace MeltaRen
             // init file must always be there before delta.
             // this nicely obeys lexicographic ordering (case insensitivity could be done with by LINQ OrderByDescending()). INIT ordered by name(desc), DELTA ordered by date(asc)
             FileList = new FILELIST();
-            foreach (string efile in Directory.GetFiles(Folder, "*.*", SearchOption.TopDirectoryOnly))
+            foreach (string efile in Directory.GetFiles(Folder, "*.*", SearchOption.TopDirectoryOnly).OrderBy(f => f, StringComparer.Ordinal))
             {
                 string nameFile = Path.GetFileName(efile);
                 if (mInit.IsMatch(Path.GetFileName(nameFile)))
