@@ -18,11 +18,14 @@ namespace ESwissCom
         private string _sUser = string.Empty;
         private string _sPass = string.Empty;
 
+        // Base address of the directory service; the environment variable ESWISSCOM_BASE_ADDRESS overrides it.
+        private static string BaseAddress => (Environment.GetEnvironmentVariable("ESWISSCOM_BASE_ADDRESS") ?? "https://api.multisource.ch").TrimEnd('/');
+
         public bool Access(string sUser, string sPass)
         {
             var se_sUser = WebUtility.UrlEncode(sUser);
             var se_sPass = WebUtility.UrlEncode(sPass);
-            var uri = new Uri("https://api.multisource.ch/api/auth/AccessToken?username=" + se_sUser + "&password=" + se_sPass);
+            var uri = new Uri(BaseAddress + "/api/auth/AccessToken?username=" + se_sUser + "&password=" + se_sPass);
 
             var task = System.Threading.Tasks.Task.Run(() => PostAccess(uri));
             task.Wait();
@@ -56,7 +59,7 @@ namespace ESwissCom
                     return null;
             }
 
-            var postUri = new Uri("https://api.multisource.ch/api/etv/searchlight");
+            var postUri = new Uri(BaseAddress + "/api/etv/searchlight");
             HttpContent bodyContent = new StringContent(jsSearchPattern, Encoding.UTF8, "application/json");
 
             var task = System.Threading.Tasks.Task.Run(() => PostSearch(postUri, bodyContent));
@@ -85,7 +88,7 @@ namespace ESwissCom
                     return null;
             }
 
-            var postUri = new Uri("https://api.multisource.ch/api/etv/lookuplight");
+            var postUri = new Uri(BaseAddress + "/api/etv/lookuplight");
             HttpContent bodyContent = new StringContent(jsSearchPattern, Encoding.UTF8, "application/json");
 
             var task = System.Threading.Tasks.Task.Run(() => PostSearch(postUri, bodyContent));
