@@ -64,7 +64,7 @@ namespace NfonReplicator
                     jContacts = data.SelectTokens(@"$..data[?(@.name == 'restricted' && @.value == false)]").ToArray<JToken>().Select(x => x.Parent.Parent.Parent).ToArray<JToken>();
                 }
                 jContact = jContacts.FirstOrDefault();
-                return jContact != null;
+                return jContact != null || (_Url.Length > 0 && GetContacts());
             }
 
             return false;
