@@ -410,10 +410,10 @@ namespace EAranesReplicator
 
 				_iCntPersons = EAranesConfig.GetExtendPerson() ? _navNodes.Select(EAranesConfig.pthPerson).Count : 0;
 				_iIdxPersons = 0;
+				_iCustomersDone++;
 			}
 
 			ppContact = new EAranesContact(_navNodes, _iIdxPersons++);
-			_iCustomersDone++;
 			return E_RESULT_CODES.eOK;
 		}
 
