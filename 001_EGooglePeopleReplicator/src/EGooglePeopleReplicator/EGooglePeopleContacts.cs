@@ -77,15 +77,19 @@ namespace EGooglePeopleReplicator
             peopleRequest.PageSize = EGooglePeopleSettings.PageSize;
             peopleRequest.SortOrder = PeopleResource.ConnectionsResource.ListRequest.SortOrderEnum.LASTNAMEASCENDING;
 
-            // Going backwards restarts the count, because tokens only lead forward.
+            // Going backwards restarts from the first page, because tokens only lead forward.
             if (_iCurrentPage > iPageRequested)
-                _iCurrentPage = 0;
+            {
+                _iCurrentPage = -1;
+                tokPage = string.Empty;
+            }
 
             try {
                 while (_iCurrentPage < iPageRequested)
                 { 
                     peopleRequest.PageToken = tokPage;
                     peopleResponse = peopleRequest.Execute();
+                    tokPage = peopleResponse.NextPageToken;
 
                     // Starting from -1, the first fetched page becomes page 0.
                     _iCurrentPage++;

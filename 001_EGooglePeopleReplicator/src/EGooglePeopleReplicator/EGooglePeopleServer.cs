@@ -294,9 +294,9 @@ namespace EGooglePeopleReplicator
 				xmlWriter.WriteStartDocument();
 				xmlWriter.WriteStartElement("Attributes");
 				xmlWriter.WriteStartElement("Attribute");
-				Type type = typeof(EGooglePeopleContact);
+				Type type = typeof(IECOMContact);
 				// EGooglePeopleContact implements IECOMContact explicitly and declares no public
-				// properties, so the list of keys is built from public properties only.
+				// properties, so the list of keys is built from the interface's properties.
 				foreach (PropertyInfo propertyInfo in type.GetProperties())
 					xmlWriter.WriteElementString("Key", propertyInfo.Name);
 				xmlWriter.WriteEndElement(); // Attribute
