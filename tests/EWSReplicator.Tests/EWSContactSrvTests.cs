@@ -137,5 +137,76 @@ namespace EWSReplicator.Tests
             IECOMContact contact;
             Assert.Equal("eFAILED", srv.GetContactNext(out contact).ToString());
         }
+
+        private static XmlDocument Xml(string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return doc;
+        }
+
+        private static string Attr(XmlDocument doc, string xpath, string attribute) =>
+            string.Join(",", doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.Attributes[attribute].Value));
+
+        // The message folder root, the shared mailboxes (Common Views links, or autodiscover's alternate
+        // mailboxes) and the public folders; the hidden folder only with showhidden.
+        [Fact]
+        public void E3_E4_GetContactFolderListsTheStoresAndTheirFolders()
+        {
+            dynamic srv = Open(Auth("Sommer-2024"));
+            string xml;
+            Assert.Equal(0, srv.GetContactFolder(false, out xml));
+            XmlDocument doc = Xml(xml);
+            Assert.Equal("All Message Stores", doc.DocumentElement.Attributes["name"].Value);
+            Assert.Equal("AAMkAnna-top,AAMkBernd-top,AAMkPublic-root", Attr(doc, "/folder/folder", "id"));
+            Assert.Equal("anna.berg@example.test,Bernd Kraus,anna.berg@example.test", Attr(doc, "/folder/folder", "owner"));
+            Assert.Equal("Inbox,Contacts", Attr(doc, "/folder/folder[1]/folder", "name"));
+            Assert.Equal("2", Attr(doc, "/folder/folder[1]", "children"));
+
+            Assert.Equal(0, srv.GetContactFolder(true, out xml));
+            Assert.Equal("AAMkAnna-top,AAMkSupport-top,AAMkPublic-root", Attr(Xml(xml), "/folder/folder", "id"));
+
+            srv = Open(Auth("Sommer-2024", "<logging showhidden=\"1\"/>"));
+            Assert.Equal(0, srv.GetContactFolder(false, out xml));
+            Assert.Equal("Inbox,Contacts,Sync Issues", Attr(Xml(xml), "/folder/folder[1]/folder", "name"));
+        }
+
+        // A folder id gives the path from the root with the folder's subfolders; a name gives that mailbox's folders.
+        [Fact]
+        public void E5_GetFolderByIDGivesThePathOrTheMailbox()
+        {
+            dynamic srv = Open(Auth("Sommer-2024"));
+            string xml;
+            Assert.Equal(0, srv.GetFolderByID("AAMkAnna-partners", out xml));
+            XmlDocument doc = Xml(xml);
+            Assert.Equal("All Message Stores,Top of Information Store,Contacts,Partners,Archive", Attr(doc, "//folder", "name"));
+            Assert.Equal("1", Attr(doc, "//folder[@id='AAMkAnna-partners']", "children"));
+
+            Assert.Equal(0, srv.GetFolderByID("Bernd", out xml));
+            doc = Xml(xml);
+            Assert.Equal("bernd.kraus@example.test", doc.DocumentElement.Attributes["owner"].Value);
+            Assert.Equal("AAMkBernd-calendar,AAMkBernd-contacts", Attr(doc, "/folder/folder", "id"));
+        }
+
+        [Fact]
+        public void E6_SetSelectedFolderImportsThatFolder()
+        {
+            dynamic srv = Open(Auth("Sommer-2024"));
+            srv.SetSelectedFolder("AAMkBernd-contacts");
+            Assert.Equal("Jonas Weber", Names(Import(srv)));
+            Assert.Equal(new Uri(Mailbox).AbsoluteUri, srv.GetHostUrl());
+        }
+
+        [Fact]
+        public void Errors_FolderCallsWithoutConnectionAnswerMinusOne()
+        {
+            dynamic srv = Open(Auth("Sommer-2024"));
+            srv.CloseSourceDatabase();
+            string xml;
+            Assert.Equal(-1, srv.GetContactFolder(false, out xml));
+            Assert.Equal("", xml);
+            Assert.Equal(-1, srv.GetFolderByID("AAMkAnna-partners", out xml));
+            Assert.Equal("", xml);
+        }
     }
 }
