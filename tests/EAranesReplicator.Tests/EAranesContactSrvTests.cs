@@ -17,10 +17,8 @@ namespace EAranesReplicator.Tests
 
         public CrmFixture()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "stubs", "data")))
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            Service = new CrmService(Path.Combine(dir, "stubs", "data"));
+            // stubs/data, copied beside the test assembly by the ContactServices project
+            Service = new CrmService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
             Service.Start(0);
         }
 

@@ -16,10 +16,8 @@ namespace ESwissCom.Tests
 
         private static StubService StartDirectory()
         {
-            string folder = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "stubs", "data", "swisscom.json")))
-                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
-            StubService service = new DirectoryService(Path.Combine(folder, "stubs", "data")).Start(0);
+            // stubs/data, copied beside the test assembly by the ContactServices project
+            StubService service = new DirectoryService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")).Start(0);
             Environment.SetEnvironmentVariable("ESWISSCOM_BASE_ADDRESS", service.BaseUrl);
             return service;
         }

@@ -15,15 +15,8 @@ namespace EWSReplicator.Tests
     /// </summary>
     public class EWSContactSrvTests
     {
-        private static readonly string Mailbox = FindMailbox();
-
-        private static string FindMailbox()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "data", "mailbox.xml")))
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            return Path.Combine(dir, "stubs", "data", "mailbox.xml");
-        }
+        // stubs/data, copied beside the test assembly by the ContactServices project
+        private static readonly string Mailbox = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "mailbox.xml");
 
         private static string Auth(string password, string more = "", string mailbox = null, string user = "anna.berg@example.test") =>
             $"<authentication><username>{user}</username><password>{password}</password>"

@@ -16,10 +16,8 @@ namespace NfonReplicator.Tests
 
         public PbxFixture()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "stubs", "data")))
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            Service = new PbxService(Path.Combine(dir, "stubs", "data"));
+            // stubs/data, copied beside the test assembly by the ContactServices project
+            Service = new PbxService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
             Service.Start(0);
         }
 
