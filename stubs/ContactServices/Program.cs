@@ -1,6 +1,6 @@
 /*
  * Stand-in: starts every stand-in service of this assembly on its loopback port until Ctrl-C.
- * Usage: ContactServices.exe [dataFolder]   (default: stubs/data beside the program's sources)
+ * Usage: ContactServices.exe [dataFolder]   (default: data/ beside the program, the build's copy of stubs/data)
  * A service is a StubService with a constructor taking the data folder and a static DefaultPort.
  */
 using System;
