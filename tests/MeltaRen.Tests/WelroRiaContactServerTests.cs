@@ -28,8 +28,8 @@ namespace MeltaRen.Tests
         }
 
         // SkipHeader is left out: its default (true) is what the host's settings rely on.
-        string Settings(string folder = null, int continueOnError = 1) =>
-            $"<Settings><Encoding>2</Encoding><Folder>{folder ?? _folder}</Folder><Mandant>M01</Mandant>"
+        string Settings(string folder = null, int continueOnError = 1, string extra = "") =>
+            $"<Settings>{extra}<Encoding>2</Encoding><Folder>{folder ?? _folder}</Folder><Mandant>M01</Mandant>"
             + @"<FilePatternInit>^{Mandant}_init_.*\.csv$</FilePatternInit><FilePatternDelta>^{Mandant}_delta_.*\.csv$</FilePatternDelta>"
             + $"<ContinueOnError>{continueOnError}</ContinueOnError><Delimiters>;</Delimiters><FieldsEnclosedInQuotes>1</FieldsEnclosedInQuotes></Settings>";
 
@@ -89,6 +89,19 @@ namespace MeltaRen.Tests
             Assert.NotEmpty(error);
             Assert.True(File.Exists(init));
             Assert.Empty(Directory.GetFiles(_folder, "*.done"));
+        }
+
+        [Fact]
+        public void SkipHeaderThatIsNoBooleanWord_KeepsTheDefault_AndALongRunOfMalformedLinesIsSkipped()
+        {
+            WriteCsv("M01_init_1.csv", Enumerable.Repeat("x;malformed", 200000).Concat(new[] { "1;Ann;A AG" }).ToArray());
+            dynamic srv = NewServer();
+            List<IECOMContact> contacts = new List<IECOMContact>();
+
+            Assert.Equal("eOK", srv.OpenSourceDatabase(Settings(extra: "<SkipHeader>1</SkipHeader>"), "").ToString());
+            Assert.Equal("eFALSE", ReadAll(srv, contacts));
+
+            Assert.Equal(new[] { "Ann" }, contacts.Select(c => c.GetFieldValue("Name")));
         }
 
         [Fact]

@@ -125,29 +125,33 @@ namespace MeltaRen
         public IECOMContact GetNext()
         {
             // assume /order of 'fields' matches header, vs accessing each (header could have spaces)
-            try
+            while (true)
             {
-                string[] fields = ReadFields();
-                if (fields != null && fields.Length != 0)
+                try
                 {
-                    if (fields.Length != _mapHeader.Count) throw new MalformedLineException("Not enough fields in line", LineNumber);
-                    return new WelroRiaContact(ref _mapHeader,fields);
+                    string[] fields = ReadFields();
+                    if (fields != null && fields.Length != 0)
+                    {
+                        if (fields.Length != _mapHeader.Count) throw new MalformedLineException("Not enough fields in line", LineNumber);
+                        return new WelroRiaContact(ref _mapHeader,fields);
+                    }
                 }
-            }
-            catch (MalformedLineException malE)
-            {
-                WelroRiaLog.MalformattedLine(malE);
-                if (WelroRiaSettings.Instance.ContinueOnError) return GetNext();
-                else throw malE;
-            }
+                catch (MalformedLineException malE)
+                {
+                    WelroRiaLog.MalformattedLine(malE);
+                    if (WelroRiaSettings.Instance.ContinueOnError) continue;
+                    else throw malE;
+                }
 
-            return null;
+                return null;
+            }
         }
 
         private void ReadHeader(Dictionary<string, int> mapHeader)
         {
             // Read the header. 
             string[] header = ReadFields();
+            if (header == null) return;     // empty file: nothing found
             for (int i=0; i<header.Length; i++) mapHeader[header[i]] = i;
         }
 

@@ -75,11 +75,11 @@ namespace MeltaRen
             }
 
             bool bSkipHeader = true;
-            if (doc.XPathSelectElement("//SkipHeader") != null) Boolean.TryParse(doc.XPathSelectElement("//SkipHeader").Value, out bSkipHeader);
+            if (doc.XPathSelectElement("//SkipHeader") != null && !Boolean.TryParse(doc.XPathSelectElement("//SkipHeader").Value, out bSkipHeader)) bSkipHeader = true;
             SkipHeader = bSkipHeader;
 
             int iContinuteOnError = 1;
-            if (doc.XPathSelectElement("//ContinueOnError") != null) Int32.TryParse(doc.XPathSelectElement("//ContinueOnError").Value, out iContinuteOnError);
+            if (doc.XPathSelectElement("//ContinueOnError") != null && !Int32.TryParse(doc.XPathSelectElement("//ContinueOnError").Value, out iContinuteOnError)) iContinuteOnError = 1;
             ContinueOnError = iContinuteOnError != 0;
 
             if (doc.XPathSelectElement("//CommentToken") != null) CommentTokens.Add(doc.XPathSelectElement("//CommentToken").Value);
