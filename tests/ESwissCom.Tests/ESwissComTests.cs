@@ -68,7 +68,10 @@ namespace ESwissCom.Tests
             IECOMContact anna = Contacts(plugin.SearchContact(new EFindOptions { FirstName = "Anna" })).Single();
             Assert.Equal(new[] { "Anna Maria", "Muster -Keller", "Marktgasse 3 Postfach 41", "anna@muster-keller.ch", "+41315553031" },
                 new[] { anna.FirstName, anna.LastName, anna.BusinessAddressStreet, anna.EMail2, anna.PhoneBusiness2 });
-            Assert.Equal("+41615554041", Contacts(plugin.SearchContact(new EFindOptions { LastName = "Meier" })).Single().FaxBusiness);
+            object meier = plugin.SearchContact(new EFindOptions { LastName = "Meier" });
+            Assert.Equal("+41615554041", Contacts(meier).Single().FaxBusiness);
+            // A second pass over the same result gives its contacts again.
+            Assert.Single(Contacts(meier));
         }
 
         [Theory]

@@ -38,6 +38,7 @@ namespace ESwissCom
         
         public IEnumerator GetEnumerator()
         {
+            Reset();
             return this;
         }
 

@@ -111,21 +111,24 @@ namespace ESwissCom
 
         private static async System.Threading.Tasks.Task<string> PostAccess(Uri u)
         {
-            HttpClient httpClient = new HttpClient();
             var requestBody = "";
             HttpContent bodyContent = new StringContent(requestBody, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = await httpClient.PostAsync(u, bodyContent);
-            response.EnsureSuccessStatusCode();
-            return await response.Content.ReadAsStringAsync();
+            using (HttpResponseMessage response = await client.PostAsync(u, bodyContent))
+            {
+                response.EnsureSuccessStatusCode();
+                return await response.Content.ReadAsStringAsync();
+            }
         }
 
         private static async System.Threading.Tasks.Task<string> PostSearch(Uri u, HttpContent c)
         {
-            HttpClient httpClient = new HttpClient();
-            httpClient.DefaultRequestHeaders.Add("Authorization", "bearer " + accessToken);
-            HttpResponseMessage response = await httpClient.PostAsync(u, c);
-            response.EnsureSuccessStatusCode();
-            return await response.Content.ReadAsStringAsync();
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, u) { Content = c };
+            request.Headers.Add("Authorization", "bearer " + accessToken);
+            using (HttpResponseMessage response = await client.SendAsync(request))
+            {
+                response.EnsureSuccessStatusCode();
+                return await response.Content.ReadAsStringAsync();
+            }
         }
     }
 }
