@@ -106,10 +106,9 @@ namespace NfonReplicator.Tests
         {
             dynamic srv = new NfonContactSrv();
 
-            Exception ex = Assert.Throws<WebException>(() => srv.OpenSourceDatabase(Config(secret: secret, apiKey: apiKey, kNumber: kNumber), ""));
+            Assert.Equal("eFALSE", srv.OpenSourceDatabase(Config(secret: secret, apiKey: apiKey, kNumber: kNumber), "").ToString());
             string lastError;
             srv.GetLastError(out lastError);
-            Assert.Equal(ex.Message, lastError);
             Assert.Contains(error, lastError);
         }
 
@@ -118,10 +117,10 @@ namespace NfonReplicator.Tests
         {
             dynamic srv = new NfonContactSrv();
 
-            Exception ex = Assert.Throws<InvalidOperationException>(() => srv.OpenSourceDatabase(Config(apiKey: ""), ""));
+            Assert.Equal("eFALSE", srv.OpenSourceDatabase(Config(apiKey: ""), "").ToString());
             string lastError;
             srv.GetLastError(out lastError);
-            Assert.Equal(ex.Message, lastError);
+            Assert.NotEmpty(lastError);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace NfonReplicator
         {
             JObject data = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(sJson);
 
-            if (String.IsNullOrWhiteSpace(data["apiKey"].ToString()) || String.IsNullOrWhiteSpace(data["apiSecret"].ToString()) || String.IsNullOrWhiteSpace(data["kNumber"].ToString()))
+            if (String.IsNullOrWhiteSpace(data["apiKey"]?.ToString()) || String.IsNullOrWhiteSpace(data["apiSecret"]?.ToString()) || String.IsNullOrWhiteSpace(data["kNumber"]?.ToString()))
             {
                 NfonReplicatorLog.Error("Some required configuration values are missing");
                 throw new System.InvalidOperationException();

@@ -14,7 +14,6 @@ namespace NfonReplicator
             System.Diagnostics.Trace.WriteLine(ex.InnerException);
             NLogger.Trace(ex);
             LastError = ex.Message ?? "";
-            throw ex;
         }
 
         internal static void Trace(string sMsg, Exception ex)
@@ -22,7 +21,6 @@ namespace NfonReplicator
             System.Diagnostics.Trace.WriteLine(sMsg, ex.Message);
             NLogger.Trace(ex, sMsg);
             LastError = (sMsg + ": ") + ex.Message;
-            throw ex;
         }
 
         internal static void Error(string sMsg)
