@@ -97,13 +97,13 @@ namespace EAranesReplicator
 
 			XmlDocument docConfig = new XmlDocument();
 			docConfig.LoadXml(sXmlConfig);
-			int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/maxphones").InnerText, out _iNumPhones);
-			int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/maxfaxes").InnerText, out _iNumFaxes);
-			int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/maxemails").InnerText, out _iNumEmails);
+			if (int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/maxphones").InnerText, out int iNumPhones)) _iNumPhones = iNumPhones;
+			if (int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/maxfaxes").InnerText, out int iNumFaxes)) _iNumFaxes = iNumFaxes;
+			if (int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/maxemails").InnerText, out int iNumEmails)) _iNumEmails = iNumEmails;
 			_sSeparator = docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/separator").InnerText;
-			int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/pagesize").InnerText, out _iPageSize);
-			int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/extendpersontocontact").InnerText, out _iExtendPerson);
-			int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/timeout").InnerText, out _iTimeout);
+			if (int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/pagesize").InnerText, out int iPageSize)) _iPageSize = iPageSize;
+			if (int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/extendpersontocontact").InnerText, out int iExtendPerson)) _iExtendPerson = iExtendPerson;
+			if (int.TryParse(docConfig.DocumentElement.SelectSingleNode("/EAranesReplicate/timeout").InnerText, out int iTimeout)) _iTimeout = iTimeout;
 
 			InitFields(false);
 
@@ -218,7 +218,8 @@ namespace EAranesReplicator
 						if (sXPath != null)
 						{
 							XPathNavigator nav1 = _nav.SelectSingleNode(sXPath);
-							return nav.Value + EAranesConfig.GetSeparator() + nav1.Value;
+							if (nav != null && nav1 != null)
+								return nav.Value + EAranesConfig.GetSeparator() + nav1.Value;
 						}
 					}
 
@@ -346,8 +347,15 @@ namespace EAranesReplicator
 			StreamReader reader = new StreamReader(stream);
 			if (reader != null)
 			{
-				XPathDocument doc = new XPathDocument(reader);
-				reader.Close();
+				XPathDocument doc;
+				try
+				{
+					doc = new XPathDocument(reader);
+				}
+				finally
+				{
+					reader.Close();
+				}
 
 				XPathNodeIterator nav = doc.CreateNavigator().Select(@"/AM/customer");
 				nav.MoveNext();

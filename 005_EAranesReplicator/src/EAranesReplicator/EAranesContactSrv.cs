@@ -13,10 +13,13 @@ namespace EAranesReplicator
 	public class EAranesContactSrv : IContactSrv, IAranesConfig
 	{
 		public static Logger m_Log = LogManager.GetCurrentClassLogger();
+		static readonly TraceListener _consoleListener = new TextWriterTraceListener(Console.Out);
 		public EAranesContactSrv()
 		{
 			_sLastError = "";
-			Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+			if (Trace.Listeners.Contains(_consoleListener))
+				return;
+			Trace.Listeners.Add(_consoleListener);
 			Trace.AutoFlush = true;
 			Trace.Indent();
 		}
