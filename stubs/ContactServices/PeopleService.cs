@@ -82,6 +82,8 @@ namespace ContactServices
                     ["totalPeople"] = _people.Count,
                     ["totalItems"] = _people.Count,
                 };
+                if (!page["connections"].HasValues)
+                    page.Remove("connections");     // the API leaves out an empty list
                 if (offset + size < _people.Count)
                     page["nextPageToken"] = Convert.ToBase64String(Encoding.UTF8.GetBytes("offset:" + (offset + size)));
                 Reply(ctx, 200, "application/json; charset=UTF-8", page.ToString());

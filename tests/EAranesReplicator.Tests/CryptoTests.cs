@@ -44,6 +44,9 @@ namespace EAranesReplicator.Tests
             Assert.Equal(text, ECryptoManager.DecryptString(enc, "<decryption-key>"));
             // Decode answers false on a wrong key and ECryptoManager then returns its empty start value.
             Assert.Equal("", ECryptoManager.DecryptString(enc, "another-key"));
+            // A changed ciphertext block fails the MAC check, and no text of it comes out.
+            string altered = enc.Substring(0, 33) + (enc[33] == '0' ? '1' : '0') + enc.Substring(34);
+            Assert.Equal("", ECryptoManager.DecryptString(altered, "<decryption-key>"));
         }
     }
 }

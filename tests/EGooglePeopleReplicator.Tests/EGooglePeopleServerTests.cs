@@ -72,6 +72,7 @@ namespace EGooglePeopleReplicator.Tests
             IECOMContact anna = contacts[0];
             Assert.Equal(new[] { "2b3c4d5e6f708192", "Anna Berger", "Alpen Logistik AG", "Sales", "Bahnhofplatz 1", "Muri", "Lugano", "a.berger@example.net", "+41313001011", "+41313001019", "sip:anna.berger@alpen-logistik.example", "Prefers calls before noon" },
                 new[] { anna.EntryID, anna.DisplayName, anna.Company, anna.Department, anna.BusinessAddressStreet, anna.PrivateAddressCity, anna.OtherAddressCity, anna.EMail3, anna.PhoneBusiness2, anna.FaxBusiness, anna.SIPAddress, anna.Body });
+            Assert.Equal("+41319512239", anna.FaxHome);
 
             JObject data = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "data", "people.json")));
             Assert.Equal(Convert.FromBase64String((string)data.SelectToken("people[1].photo")), (byte[])anna.GetBinaryFieldValue("jpegPhoto"));
@@ -81,10 +82,9 @@ namespace EGooglePeopleReplicator.Tests
             Assert.Equal("Keller Bau GmbH", marco.Company);
         }
 
-        [Fact]
-        public void G1_PagesOfThousandAreFollowedForwardAndBack()
+        // Serves `count` generated persons F0000, F0001, ... (in a shuffled order) from a temp data folder.
+        string ServeGenerated(int count)
         {
-            const int count = 2345;
             string folder = Path.Combine(Path.GetTempPath(), "people-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             JObject data = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "data", "people.json")));
@@ -96,6 +96,14 @@ namespace EGooglePeopleReplicator.Tests
             }));
             File.WriteAllText(Path.Combine(folder, "people.json"), data.ToString());
             Serve(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void G1_PagesOfThousandAreFollowedForwardAndBack()
+        {
+            const int count = 2345;
+            string folder = ServeGenerated(count);
 
             EGooglePeopleServer srv = new EGooglePeopleServer();
             Assert.Equal(E_RESULT_CODES.eOK, srv.OpenSourceDatabase(ClientId, Profile()));
@@ -108,6 +116,17 @@ namespace EGooglePeopleReplicator.Tests
             Assert.Equal("F0005", contact.LastName);
             Assert.Equal(E_RESULT_CODES.eOK, srv.GetContactAt(2100, out contact));
             Assert.Equal("F2100", contact.LastName);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void G1_AnAccountWithoutConnectionsHasNoFirstContact()
+        {
+            string folder = ServeGenerated(0);
+            EGooglePeopleServer srv = new EGooglePeopleServer();
+            Assert.Equal(E_RESULT_CODES.eOK, srv.OpenSourceDatabase(ClientId, Profile()));
+            Assert.Equal(E_RESULT_CODES.eINDEXOUTOFRANGE, srv.GetContactFirst(out IECOMContact contact));
+            Assert.Null(contact);
             Directory.Delete(folder, true);
         }
 

@@ -427,7 +427,7 @@ namespace EGooglePeopleReplicator
 
         string IECOMContact.FaxHome
         {
-            get => GetPhonenumberItem(person.PhoneNumbers, "fax", 0);
+            get => GetPhonenumberItem(person.PhoneNumbers, "homeFax", 0);
             set => throw new NotSupportedException();
         }
 

@@ -115,9 +115,11 @@ namespace EGooglePeopleReplicator
             if (bClearCache)
                 EGooglePeopleImages.Cache.Clear();
 
-            // Skips default placeholder photos; a person without Photos throws on Photos[0].
+            // Skips persons without photos, default placeholder photos, and a page without connections.
+            if (rsp.Connections == null)
+                return;
             List<Tuple<string, string>> elements = rsp.Connections.
-                        Where(x => x != null && !string.IsNullOrEmpty(x.Photos[0].Url) && !x.Photos[0].Default__.GetValueOrDefault()).
+                        Where(x => x != null && x.Photos?.Count > 0 && !string.IsNullOrEmpty(x.Photos[0].Url) && !x.Photos[0].Default__.GetValueOrDefault()).
                         Select(x => new Tuple<string, string>(x.Metadata.Sources[0].Id, x.Photos[0].Url)).ToList();
             
             EGooglePeopleImages.Cache.GetGoogleImages(req.Service.HttpClient, elements);

@@ -50,7 +50,8 @@ namespace EGooglePeopleReplicator
                 {
                     using (MemoryStream memStr = new MemoryStream(4096))
                     {
-                        taskImageStream.Result.CopyTo(memStr);
+                        using (Stream imageStream = taskImageStream.Result)
+                            imageStream.CopyTo(memStr);
                         return memStr.ToArray();
                     }
                 }

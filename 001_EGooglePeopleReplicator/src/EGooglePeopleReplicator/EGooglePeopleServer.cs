@@ -114,7 +114,16 @@ namespace EGooglePeopleReplicator
 		public E_RESULT_CODES GetContactAt(int nIndex, out IECOMContact ppContact)
 		{
 			// Throws when sign-in produced no contact list, since _contacts stays null.
-			ppContact = (IECOMContact)_contacts[nIndex];
+			try
+			{
+				ppContact = (IECOMContact)_contacts[nIndex];
+			}
+			catch (ArgumentOutOfRangeException)
+			{
+				// Past the last page, e.g. on an account without connections.
+				ppContact = null;
+				return E_RESULT_CODES.eINDEXOUTOFRANGE;
+			}
 			// Null means the page holds fewer items than the index implies.
 			if (ppContact != null)
 				return E_RESULT_CODES.eOK;
@@ -185,7 +194,7 @@ namespace EGooglePeopleReplicator
 			catch (TokenResponseException trex)
 			{
 				// The user denied access to the application, we have to make sure we won´t enter the console again.
-				File.WriteAllText(Path.Combine(EStatics.GoogleAuthStorePath("GoogleAuthError"), EStatics.UserDeclinedFilename), "User refused to authorize GoogleConnector, delete this file to prompt for authorization again.");
+				File.WriteAllText(Path.Combine(EStatics.GoogleAuthStorePath(client_id), EStatics.UserDeclinedFilename), "User refused to authorize GoogleConnector, delete this file to prompt for authorization again.");
 				EGooglePeopleLog.Trace(trex);
 
 			}

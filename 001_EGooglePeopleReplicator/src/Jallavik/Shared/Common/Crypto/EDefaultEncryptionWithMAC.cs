@@ -175,8 +175,6 @@ namespace Jallavik.Shared.Common.Crypto
             // Generate message output
             byte[] message = new byte[mesgature.Length - 20];
             Array.Copy(mesgature, message, mesgature.Length - 20);
-            UTF8Encoding utf8decode = new UTF8Encoding();
-            plaintext = utf8decode.GetString(message);
 
             // Verify MAC
             byte[] authcode = new byte[20];
@@ -185,6 +183,8 @@ namespace Jallavik.Shared.Common.Crypto
             byte[] testead = hmac.TruncatedFinal(20);
             if (ECryptoHelper.ArraysEqual(testead, authcode) == false)
                 return false;
+            UTF8Encoding utf8decode = new UTF8Encoding();
+            plaintext = utf8decode.GetString(message);
 
             // Output
             return true;
