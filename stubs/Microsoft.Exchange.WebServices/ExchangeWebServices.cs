@@ -754,11 +754,17 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
 
     public enum UserSettingName { AlternateMailboxes }
 
-    /// <summary>Answers for the mailboxes of the files that an ExchangeService has opened in this process.</summary>
+    /// <summary>Answers for the mailboxes of the files that an ExchangeService has opened in this process,
+    /// once the credentials match the password of the user's mailbox there.</summary>
     public sealed class AutodiscoverService
     {
+        public NetworkCredential Credentials { get; set; }
+
         public GetUserSettingsResponse GetUserSettings(string userSmtpAddress, params UserSettingName[] userSettingNames)
         {
+            XElement user = ExchangeService.Directory(Credentials?.UserName);
+            if (user == null || (string)user.Attribute("password") != Credentials.Password)
+                throw new ServiceRequestException("The request failed. The remote server returned an error: (401) Unauthorized.");
             GetUserSettingsResponse response = new GetUserSettingsResponse();
             XElement mailbox = ExchangeService.Directory(userSmtpAddress);
             if (mailbox != null && userSettingNames.Contains(UserSettingName.AlternateMailboxes))

@@ -69,6 +69,10 @@ namespace EWSReplicator.Tests
 
             Assert.Null(contacts[1].GetBinaryFieldValue("jpegPhoto"));
             Assert.Equal("AAMkAnna-c4", contacts[3].GetFieldValue("Id")); // no PidTagEntryId: the EWS id
+
+            // A document attached before the picture is not the photo.
+            IECOMContact hotline = Import(Open(Auth("Winter-2024", "", null, "support@example.test")))[0];
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, (byte[])hotline.GetBinaryFieldValue("jpegPhoto"));
         }
 
         // Subtree: the configured folder, then every contacts folder below it, also under a mail folder.
@@ -76,6 +80,15 @@ namespace EWSReplicator.Tests
         public void E1_SubtreeImportsTheConfiguredFolderAndTheContactsFoldersBelowIt()
         {
             Assert.Equal("Georg Hahn,Ida Keller", Names(Import(Open(Auth("Sommer-2024", "<folderid subtree=\"1\">AAMkAnna-partners</folderid>")))));
+            Assert.Equal("Georg Hahn", Names(Import(Open(Auth("Sommer-2024", "<folderid>AAMkAnna-partners</folderid>")))));
+
+            // Without a folder id the subtree starts at the Contacts folder.
+            Assert.Equal("Clara Vogel,David Roth,Eva Lindner,Felix Braun,Georg Hahn,Ida Keller",
+                Names(Import(Open(Auth("Sommer-2024", "<folderid subtree=\"1\"></folderid>")))));
+
+            // A subtree run left after its first contact does not hand its folders to the next run.
+            IECOMContact first;
+            Open(Auth("Sommer-2024", "<folderid subtree=\"1\">AAMkAnna-partners</folderid>")).GetContactFirst(out first);
             Assert.Equal("Georg Hahn", Names(Import(Open(Auth("Sommer-2024", "<folderid>AAMkAnna-partners</folderid>")))));
         }
 

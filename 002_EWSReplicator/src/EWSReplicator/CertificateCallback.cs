@@ -58,7 +58,8 @@ namespace EWSReplicator
                         if (certificate != null && (certificate.Subject == certificate.Issuer) && (status.Status == X509ChainStatusFlags.UntrustedRoot))
                         {
                             //
-                            // Self-signed certificates with an untrusted root are valid. 
+                            // Self-signed certificates with an untrusted root are not trusted; they
+                            // are refused after the loop.
                             //
                             m_Log.Debug("Self-signed certificates with an untrusted root.");
                             continue;
@@ -79,9 +80,8 @@ namespace EWSReplicator
 
                 //
                 // When processing reaches this line, the only errors in the certificate chain are 
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, as long as the certificate is present
-                // and matches the server name.
+                // untrusted root errors for self-signed certificates. Anyone can make such a
+                // certificate for any server name, so it is refused like every other chain error.
                 //
                 if ((sslPolicyErrors & (System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch | System.Net.Security.SslPolicyErrors.RemoteCertificateNotAvailable)) != 0)
                 {
@@ -89,8 +89,8 @@ namespace EWSReplicator
                     return false;
                 }
 
-                m_Log.Debug("Untrusted root errors for self-signed certificates. These certificates are valid.");
-                return true;
+                m_Log.Debug("Untrusted root errors for self-signed certificates. These certificates are refused.");
+                return false;
             }
             else
             {

@@ -216,7 +216,7 @@ namespace EWSReplicator
                 }
                 else
                 {
-                    return _Contact.StoreEntryId.ToString();
+                    return BinaryToString(_Contact.StoreEntryId);
                 }
             }
 
@@ -569,10 +569,10 @@ namespace EWSReplicator
         }
 
         /// <summary>
-        /// Returns the content of the first file attachment for the photo keys, and null for any
-        /// other key or when there is none. Which attachment counts as first follows the
-        /// collection's order, and nothing checks that it is actually an image. Content may be null
-        /// unless the attachment was loaded beforehand.
+        /// Returns the content of the first file attachment named as the contact picture (its name
+        /// contains "ContactPicture", as in EWSContacts.FindItems) for the photo keys, and null for
+        /// any other key or when there is none. Content may be null unless the attachment was
+        /// loaded beforehand.
         /// </summary>
         public object GetBinaryFieldValue(string sKey)
         {
@@ -580,8 +580,9 @@ namespace EWSReplicator
             {
                 if (null != _Contact.Attachments)
                 {
-                    // OfType skips item attachments, so only file attachments are considered.
-                    var itemAttachments = _Contact.Attachments.OfType<FileAttachment>();
+                    // OfType skips item attachments, so only file attachments are considered, and
+                    // of those only the contact picture.
+                    var itemAttachments = _Contact.Attachments.OfType<FileAttachment>().Where(x => x.Name != null && x.Name.Contains("ContactPicture"));
                     // Count() followed by First() walks the sequence twice. FirstOrDefault would
                     // give the same result in one pass.
                     if (itemAttachments.Count() > 0)

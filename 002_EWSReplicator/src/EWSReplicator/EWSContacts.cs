@@ -14,8 +14,8 @@ namespace EWSReplicator
 
     /// <summary>
     /// Pages through contacts of one folder and, when Subtree is set, through every contacts
-    /// subfolder in turn; the enumerators and folder list are static, so two instances share and
-    /// overwrite them.
+    /// subfolder in turn; the contact enumerator and folder list are static, so two instances
+    /// share and overwrite them.
     /// </summary>
     public class EWSContacts : ContactsFolder, IECOMContacts, IEnumerable
     {
@@ -23,7 +23,7 @@ namespace EWSReplicator
 
         private static IEnumerator _ContactItemsEnumerator;
 
-        private static IEnumerator _FolderEnumerator;
+        private IEnumerator _FolderEnumerator;
 
         private FindItemsResults<Item> _ContactItems;
 
@@ -113,7 +113,7 @@ namespace EWSReplicator
             if (_Userdata.Subtree)
             {
                 _CompleteListOfFolders = new List<Folder>();
-                FolderId fid = new FolderId(_sFolderID);
+                FolderId fid = _sFolderID.Length == 0 ? WellKnownFolderName.Contacts : new FolderId(_sFolderID);
                 FindAllSubFolders(_Service, fid, _CompleteListOfFolders);
                 _FolderEnumerator = _CompleteListOfFolders.GetEnumerator();
                 foreach (Folder fld in _CompleteListOfFolders)
@@ -165,7 +165,7 @@ namespace EWSReplicator
             view.PropertySet = new PropertySet(BasePropertySet.IdOnly);
            
             // Check, if we want to explicitly use the contacts folder or just the folder we specified
-            if (_Userdata.FolderID.Length == 0)
+            if (_sFolderID.Length == 0)
             {
                 _ContactItems = _Service.FindItems(WellKnownFolderName.Contacts, view);
             }

@@ -146,6 +146,7 @@ namespace EWSReplicator
 			catch (Exception ex)
 			{
 				System.Console.WriteLine(ex.Message);
+				throw;
 			}
 			try
 			{
@@ -275,6 +276,7 @@ namespace EWSReplicator
 					AutodiscoverService auto = new AutodiscoverService();
 					if (auto != null)
 					{
+						auto.Credentials = service.Credentials;
 						GetUserSettingsResponse uresponse;
 						uresponse = auto.GetUserSettings(_sUserEmail, UserSettingName.AlternateMailboxes);
 						if (uresponse != null)
@@ -438,6 +440,8 @@ namespace EWSReplicator
 					fold = Folder.Bind(service, fold.ParentFolderId, propSet);
 					pathFolders.Add(fold);
 				}
+				else
+					break;
 			}
 
 			if (pathFolders.Count < 3)
@@ -615,6 +619,8 @@ namespace EWSReplicator
 			string sReturn = "";
 			try
 			{
+				if (_lastTraceMessageAutodiscover.Length == 0)
+					return "";
 				XmlDocument xml = new XmlDocument();
 				xml.LoadXml(_lastTraceMessageAutodiscover);
 				XmlNode node = xml.SelectSingleNode("/Trace");
