@@ -105,6 +105,20 @@ namespace MeltaRen.Tests
         }
 
         [Fact]
+        public void AFirstFileWithoutRows_GoesOnWithTheNextFile()
+        {
+            WriteCsv("M01_delta_1.csv");
+            WriteCsv("M01_delta_2.csv", "1;Ann;A AG");
+            dynamic srv = NewServer();
+            List<IECOMContact> contacts = new List<IECOMContact>();
+
+            Assert.Equal("eOK", srv.OpenSourceDatabase(Settings(), "").ToString());
+            Assert.Equal("eFALSE", ReadAll(srv, contacts));
+
+            Assert.Equal(new[] { "1" }, contacts.Select(c => c.GetFieldValue("Id")));
+        }
+
+        [Fact]
         public void ConfigPath_AnswersTrueForGoodSettings_AndFalseForAMissingFolder()
         {
             string init = WriteCsv("M01_init_1.csv", "1;Ann;A AG");

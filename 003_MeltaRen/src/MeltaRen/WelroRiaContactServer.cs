@@ -119,6 +119,7 @@ namespace MeltaRen
                     {
                         ppContact = _csvContacts.GetFirst();
                         if (ppContact != null) return E_RESULT_CODES.eOK;
+                        return _GetContactNext(out ppContact);     // nothing in this file: go on with the next one
                     }
                 }
 
