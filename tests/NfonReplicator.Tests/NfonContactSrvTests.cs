@@ -120,7 +120,7 @@ namespace NfonReplicator.Tests
             Assert.Equal("eFALSE", srv.OpenSourceDatabase(Config(apiKey: ""), "").ToString());
             string lastError;
             srv.GetLastError(out lastError);
-            Assert.NotEmpty(lastError);
+            Assert.Equal("Some required configuration values are missing", lastError);
         }
     }
 }

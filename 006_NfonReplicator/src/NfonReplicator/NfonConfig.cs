@@ -37,7 +37,7 @@ namespace NfonReplicator
             if (String.IsNullOrWhiteSpace(data["apiKey"]?.ToString()) || String.IsNullOrWhiteSpace(data["apiSecret"]?.ToString()) || String.IsNullOrWhiteSpace(data["kNumber"]?.ToString()))
             {
                 NfonReplicatorLog.Error("Some required configuration values are missing");
-                throw new System.InvalidOperationException();
+                throw new System.InvalidOperationException(NfonReplicatorLog.LastError);
             }
 
             var cfg = new NfonConfig { ApiKey = data["apiKey"].ToString(), ApiSecret = data["apiSecret"].ToString(), KNumber = data["kNumber"].ToString() };
