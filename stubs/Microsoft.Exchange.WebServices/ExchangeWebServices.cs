@@ -616,8 +616,13 @@ namespace Microsoft.Exchange.WebServices.Data
             lock (files)
                 if (!files.TryGetValue(Url.LocalPath, out doc))
                     files[Url.LocalPath] = doc = XDocument.Load(Url.LocalPath);
-            XElement user = MailboxOf(doc.Root, Credentials?.UserName);
-            if (user == null || (string)user.Attribute("password") != Credentials.Password)
+            return Authenticated(MailboxOf(doc.Root, Credentials?.UserName), Credentials);
+        }
+
+        /// <summary>The user's mailbox, once the credentials match its password; 401 otherwise.</summary>
+        internal static XElement Authenticated(XElement user, NetworkCredential credentials)
+        {
+            if (user == null || (string)user.Attribute("password") != credentials.Password)
                 throw new ServiceRequestException("The request failed. The remote server returned an error: (401) Unauthorized.");
             return user;
         }
@@ -762,9 +767,7 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
 
         public GetUserSettingsResponse GetUserSettings(string userSmtpAddress, params UserSettingName[] userSettingNames)
         {
-            XElement user = ExchangeService.Directory(Credentials?.UserName);
-            if (user == null || (string)user.Attribute("password") != Credentials.Password)
-                throw new ServiceRequestException("The request failed. The remote server returned an error: (401) Unauthorized.");
+            ExchangeService.Authenticated(ExchangeService.Directory(Credentials?.UserName), Credentials);
             GetUserSettingsResponse response = new GetUserSettingsResponse();
             XElement mailbox = ExchangeService.Directory(userSmtpAddress);
             if (mailbox != null && userSettingNames.Contains(UserSettingName.AlternateMailboxes))

@@ -24,6 +24,14 @@ namespace EWSReplicator
             return builder.ToString();
         }
 
+        /// <summary>
+        /// The contact picture is the attachment whose name contains "ContactPicture".
+        /// </summary>
+        internal static bool IsContactPicture(Attachment attachment)
+        {
+            return attachment.Name != null && attachment.Name.Contains("ContactPicture");
+        }
+
         public EWSContact(Contact cnt)
         {
             _Contact = cnt;
@@ -569,9 +577,9 @@ namespace EWSReplicator
         }
 
         /// <summary>
-        /// Returns the content of the first file attachment named as the contact picture (its name
-        /// contains "ContactPicture", as in EWSContacts.FindItems) for the photo keys, and null for
-        /// any other key or when there is none. Content may be null unless the attachment was
+        /// Returns the content of the first file attachment that is the contact picture (the
+        /// attachments EWSContacts.FindItems loads) for the photo keys, and null for any other key
+        /// or when there is none. Content may be null unless the attachment was
         /// loaded beforehand.
         /// </summary>
         public object GetBinaryFieldValue(string sKey)
@@ -582,7 +590,7 @@ namespace EWSReplicator
                 {
                     // OfType skips item attachments, so only file attachments are considered, and
                     // of those only the contact picture.
-                    var itemAttachments = _Contact.Attachments.OfType<FileAttachment>().Where(x => x.Name != null && x.Name.Contains("ContactPicture"));
+                    var itemAttachments = _Contact.Attachments.OfType<FileAttachment>().Where(IsContactPicture);
                     // Count() followed by First() walks the sequence twice. FirstOrDefault would
                     // give the same result in one pass.
                     if (itemAttachments.Count() > 0)

@@ -198,8 +198,7 @@ namespace EWSReplicator
                 // and is run again by both Count and ToArray.
                 var fileAttachments = from x in srvResp
                                       from y in x.Item.Attachments
-                                      where y.Name != null &&
-                                            y.Name.Contains("ContactPicture")
+                                      where EWSContact.IsContactPicture(y)
                                       select y;
 
                 if (fileAttachments.Count() > 0)
