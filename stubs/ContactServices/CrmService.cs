@@ -1,5 +1,5 @@
 /*
- * Stand-in: the ARANES AkquiseManager CRM's XML customer pages as 005_EAranesReplicator reads them:
+ * Stand-in: the ARANES AkquiseManager CRM's XML customer pages as EAranesReplicator reads them:
  * GET <path>?perpage=N&page=P behind HTTP Basic authentication answers
  * <AM customer="<customers>" maxpages="<pages>"> with the customers of page P (perpage=0, the
  * plug-in's login check, gives no customers and no pages). Data: stubs/data/crm.xml.

@@ -1,5 +1,5 @@
 /*
- * Stand-in: the phone-directory REST service that 004_ESwissCom calls. POST /api/auth/AccessToken
+ * Stand-in: the phone-directory REST service that ESwissCom calls. POST /api/auth/AccessToken
  * (username and password in the query) hands out a bearer token with its expires_in; POST
  * /api/etv/searchlight finds entries by lastname, firstname, Street (search type 0 whole word,
  * 1 prefix, 2 sound-alike), zip and location; POST /api/etv/lookuplight finds entries by a number

@@ -1,5 +1,5 @@
 /*
- * Stand-in: the NFON PBX portal REST API as 006_NfonReplicator calls it (GET requests signed with
+ * Stand-in: the NFON PBX portal REST API as NfonReplicator calls it (GET requests signed with
  * "NFON-API key:signature"): the customer record, its phone-book entries and its phone extensions,
  * paged by _offset/_pagesize with a "next" link. Data: stubs/data/nfon.json.
  */

@@ -1,5 +1,5 @@
 /*
- * Stand-in: the Google People API that 001_EGooglePeopleReplicator reads, and the photo server
+ * Stand-in: the Google People API that EGooglePeopleReplicator reads, and the photo server
  * behind its photo URLs. GET /v1/people/me/connections with personFields (required), pageSize
  * (1-1000, default 100), sortOrder and pageToken answers the persons of people.json, sorted, with
  * only the requested fields, one page at a time with an opaque next token and totalItems; it

@@ -1,6 +1,6 @@
 /*
  * Stand-in: the EWS managed API (Microsoft.Exchange.WebServices.Data and .Autodiscover), which the
- * package registry does not serve, with only the types and members that 002_EWSReplicator calls.
+ * package registry does not serve, with only the types and members that EWSReplicator calls.
  * There is no Exchange server: ExchangeService.Url names a mailbox file (a file: URI, see
  * stubs/data/mailbox.xml) holding mailboxes with their folder trees, items, attachments and
  * alternate mailboxes; the mailboxes are also the directory that ResolveName searches. Every call
