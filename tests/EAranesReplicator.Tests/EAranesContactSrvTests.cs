@@ -68,7 +68,7 @@ namespace EAranesReplicator.Tests
 
         // Pages of 2 customers; persons become contacts of their own, the first keeping the customer's id.
         [Fact]
-        public void A1_ImportPagesThroughCustomersAndTheirPersons()
+        public void ImportPagesThroughCustomersAndTheirPersons()
         {
             var contacts = Import(1);
             Assert.Equal("1001,1001/12,1002,1003,1004,1005,1005/52", string.Join(",", contacts.Select(c => c["id"])));
@@ -82,7 +82,7 @@ namespace EAranesReplicator.Tests
         }
 
         [Fact]
-        public void A1_WithoutExtendingPersonsOneContactPerCustomer()
+        public void WithoutExtendingPersonsOneContactPerCustomer()
         {
             var contacts = Import(0);
             Assert.Equal("1001,1002,1003,1004,1005", string.Join(",", contacts.Select(c => c["id"])));
@@ -90,7 +90,7 @@ namespace EAranesReplicator.Tests
         }
 
         [Fact]
-        public void A2_GetFieldsListsTheAskedNumberOfPhonesFaxesEmails()
+        public void GetFieldsListsTheAskedNumberOfPhonesFaxesEmails()
         {
             dynamic config = NewServer();
             string xml;
@@ -105,7 +105,7 @@ namespace EAranesReplicator.Tests
         }
 
         [Fact]
-        public void A3_SetAccessStoresTheDecryptedPassword()
+        public void SetAccessStoresTheDecryptedPassword()
         {
             dynamic config = NewServer();
             Assert.Equal("eOK", config.SetAccess(_url, "aranes", ECryptoManager.EncryptString("Akquise-2024", Key)).ToString());

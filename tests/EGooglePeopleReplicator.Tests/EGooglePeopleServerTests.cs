@@ -61,7 +61,7 @@ namespace EGooglePeopleReplicator.Tests
         }
 
         [Fact]
-        public void G1_ImportSignsInFromTheStoredTokenAndReadsContacts()
+        public void ImportSignsInFromTheStoredTokenAndReadsContacts()
         {
             Serve(Path.Combine(Root, "stubs", "data"));
             EGooglePeopleServer srv = new EGooglePeopleServer();
@@ -100,7 +100,7 @@ namespace EGooglePeopleReplicator.Tests
         }
 
         [Fact]
-        public void G1_PagesOfThousandAreFollowedForwardAndBack()
+        public void PagesOfThousandAreFollowedForwardAndBack()
         {
             const int count = 2345;
             string folder = ServeGenerated(count);
@@ -120,7 +120,7 @@ namespace EGooglePeopleReplicator.Tests
         }
 
         [Fact]
-        public void G1_AnAccountWithoutConnectionsHasNoFirstContact()
+        public void AnAccountWithoutConnectionsHasNoFirstContact()
         {
             string folder = ServeGenerated(0);
             EGooglePeopleServer srv = new EGooglePeopleServer();
@@ -131,7 +131,7 @@ namespace EGooglePeopleReplicator.Tests
         }
 
         [Fact]
-        public void G1_ProfileWithoutSecretFails()
+        public void ProfileWithoutSecretFails()
         {
             EGooglePeopleServer srv = new EGooglePeopleServer();
             Assert.Equal(E_RESULT_CODES.eFAILED, srv.OpenSourceDatabase(ClientId, File.ReadAllText(Example("profile-nosecret.xml"))));
@@ -140,7 +140,7 @@ namespace EGooglePeopleReplicator.Tests
         }
 
         [Fact]
-        public void G2_ClientSecretFileIsReadAndChecked()
+        public void ClientSecretFileIsReadAndChecked()
         {
             EGooglePeopleServer srv = new EGooglePeopleServer();
             Assert.Equal(0, srv.ReadConfigurationData(Example("client_secret.json"), out string id, out string secret));
@@ -158,7 +158,7 @@ namespace EGooglePeopleReplicator.Tests
         }
 
         [Fact]
-        public void G3_ConfigurationListsTheContactKeys()
+        public void ConfigurationListsTheContactKeys()
         {
             Assert.Equal(0, new EGooglePeopleServer().GetConfigurationData(out string xml));
             XmlDocument doc = new XmlDocument();
@@ -170,7 +170,7 @@ namespace EGooglePeopleReplicator.Tests
         }
 
         [Fact]
-        public void G4_AuthStoreRoundTripsThroughBase64()
+        public void AuthStoreRoundTripsThroughBase64()
         {
             Serve(Path.Combine(Root, "stubs", "data"));
             EGooglePeopleServer srv = new EGooglePeopleServer();

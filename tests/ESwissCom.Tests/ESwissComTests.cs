@@ -42,7 +42,7 @@ namespace ESwissCom.Tests
         }
 
         [Fact]
-        public void S1_Init_SignsIn_AndAWrongPasswordGivesTheServiceError()
+        public void Init_SignsIn_AndAWrongPasswordGivesTheServiceError()
         {
             ESwissCom plugin = SignedIn(etvSearchType.Automatic);
 
@@ -54,7 +54,7 @@ namespace ESwissCom.Tests
         }
 
         [Fact]
-        public void S2_SearchContact_GivesTheMatchingEntriesWithTheirFields()
+        public void SearchContact_GivesTheMatchingEntriesWithTheirFields()
         {
             ESwissCom plugin = SignedIn(etvSearchType.Automatic);
 
@@ -86,7 +86,7 @@ namespace ESwissCom.Tests
         }
 
         [Fact]
-        public void S3_SearchNumber_FindsTheEntryFromEachFormOfItsNumber()
+        public void SearchNumber_FindsTheEntryFromEachFormOfItsNumber()
         {
             ESwissCom plugin = SignedIn(etvSearchType.Automatic);
 
@@ -97,7 +97,7 @@ namespace ESwissCom.Tests
         }
 
         [Fact]
-        public void S4_AnExpiredTokenIsRenewedBeforeTheNextSearch()
+        public void AnExpiredTokenIsRenewedBeforeTheNextSearch()
         {
             ESwissCom plugin = SignedIn(etvSearchType.Automatic, "brief");
             Thread.Sleep(2500);

@@ -48,7 +48,7 @@ namespace EWSReplicator.Tests
 
         // The Contacts folder, with the password in the encrypted form; the distribution list is skipped.
         [Fact]
-        public void E1_ImportsTheContactsFolderWithFieldsAndPicture()
+        public void ImportsTheContactsFolderWithFieldsAndPicture()
         {
             dynamic srv = Open(Auth(ECryptoManager.EncryptString("Sommer-2024", "PASSWORD_PHRASE_PLACEHOLDER")));
             var contacts = Import(srv);
@@ -77,7 +77,7 @@ namespace EWSReplicator.Tests
 
         // Subtree: the configured folder, then every contacts folder below it, also under a mail folder.
         [Fact]
-        public void E1_SubtreeImportsTheConfiguredFolderAndTheContactsFoldersBelowIt()
+        public void SubtreeImportsTheConfiguredFolderAndTheContactsFoldersBelowIt()
         {
             Assert.Equal("Georg Hahn,Ida Keller", Names(Import(Open(Auth("Sommer-2024", "<folderid subtree=\"1\">AAMkAnna-partners</folderid>")))));
             Assert.Equal("Georg Hahn", Names(Import(Open(Auth("Sommer-2024", "<folderid>AAMkAnna-partners</folderid>")))));
@@ -94,7 +94,7 @@ namespace EWSReplicator.Tests
 
         // 160 contacts take three pages of 75.
         [Fact]
-        public void E1_PagesThroughAFolderLargerThanOnePage()
+        public void PagesThroughAFolderLargerThanOnePage()
         {
             string path = Path.Combine(Path.GetTempPath(), "ews-paging-" + Guid.NewGuid().ToString("N") + ".xml");
             string contacts = string.Concat(Enumerable.Range(1, 160).Select(i => $"<contact Id='p{i}'><DisplayName>P{i}</DisplayName></contact>"));
@@ -112,7 +112,7 @@ namespace EWSReplicator.Tests
 
         // The 2010 SP2 keys come with the connected server version.
         [Fact]
-        public void E2_GetAttributesListsTheKeysThatGetFieldValueAnswers()
+        public void GetAttributesListsTheKeysThatGetFieldValueAnswers()
         {
             dynamic srv = Open(Auth("Sommer-2024"));
             string xml;
@@ -157,7 +157,7 @@ namespace EWSReplicator.Tests
         // The message folder root, the shared mailboxes (Common Views links, or autodiscover's alternate
         // mailboxes) and the public folders; the hidden folder only with showhidden.
         [Fact]
-        public void E3_E4_GetContactFolderListsTheStoresAndTheirFolders()
+        public void GetContactFolderListsTheStoresAndTheirFolders()
         {
             dynamic srv = Open(Auth("Sommer-2024"));
             string xml;
@@ -179,7 +179,7 @@ namespace EWSReplicator.Tests
 
         // A folder id gives the path from the root with the folder's subfolders; a name gives that mailbox's folders.
         [Fact]
-        public void E5_GetFolderByIDGivesThePathOrTheMailbox()
+        public void GetFolderByIDGivesThePathOrTheMailbox()
         {
             dynamic srv = Open(Auth("Sommer-2024"));
             string xml;
@@ -195,7 +195,7 @@ namespace EWSReplicator.Tests
         }
 
         [Fact]
-        public void E6_SetSelectedFolderImportsThatFolder()
+        public void SetSelectedFolderImportsThatFolder()
         {
             dynamic srv = Open(Auth("Sommer-2024"));
             srv.SetSelectedFolder("AAMkBernd-contacts");

@@ -54,7 +54,7 @@ namespace NfonReplicator.Tests
         [Theory]
         [InlineData(false, "9001,9002,9005,9006")]
         [InlineData(true, "9001,9002,9003,9004,9005,9006")]
-        public void N1_PhoneBookPagesThroughEntries(bool addRestricted, string ids)
+        public void PhoneBookPagesThroughEntries(bool addRestricted, string ids)
         {
             var contacts = Import(Config(addRestricted: addRestricted));
 
@@ -67,7 +67,7 @@ namespace NfonReplicator.Tests
         }
 
         [Fact]
-        public void N2_ExtensionsUseHrefNameAndNumber()
+        public void ExtensionsUseHrefNameAndNumber()
         {
             var contacts = Import(Config(type: 2));
 
@@ -78,7 +78,7 @@ namespace NfonReplicator.Tests
         }
 
         [Fact]
-        public void N3_SettingsRoundTripThroughJson()
+        public void SettingsRoundTripThroughJson()
         {
             var settings = new NfonSettings();
             settings.SetAuthentication("key", "secret", "K4711");
