@@ -134,20 +134,20 @@ namespace EGooglePeopleReplicator
 
         string IECOMContact.DatabaseName
         {
-            get => "Google";
+            get => EStatics.DATABASENAME;
 
             set => throw new NotSupportedException();
         }
 
         string IECOMContact.EntryIDDB
         {
-            get => "DB39";
+            get => EStatics.DB_ID;
             set => throw new NotSupportedException();
         }
 
         string IECOMContact.EntryIDStore
         {
-            get => "GooglePeople";
+            get => EStatics.ENTRYIDSTORE;
             set => throw new NotSupportedException();
         }
 

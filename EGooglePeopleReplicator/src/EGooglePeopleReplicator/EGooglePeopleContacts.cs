@@ -23,7 +23,7 @@ namespace EGooglePeopleReplicator
             service = new PeopleServiceService(new BaseClientService.Initializer()
             {
                 HttpClientInitializer = creds,
-                ApplicationName = "MetaDirectory"
+                ApplicationName = EStatics.m_Application
             });
         }
 

@@ -61,11 +61,11 @@ namespace EGooglePeopleReplicator
 		//
 		//	ICOMContactSrv
 		//	
-		public E_RESULT_CODES OpenSourceDatabase(string bParam0, string bParam1)
+		public E_RESULT_CODES OpenSourceDatabase(string bstrElementName, string bstrFilterExpression)
 		{
 			try
 			{
-				if (!EGooglePeopleSettings.InitSettings(bParam0, bParam1))
+				if (!EGooglePeopleSettings.InitSettings(bstrElementName, bstrFilterExpression))
 				{
 					EGooglePeopleLog.LastError = "Failed to read xml settings!";
 					return E_RESULT_CODES.eFAILED;
@@ -78,7 +78,7 @@ namespace EGooglePeopleReplicator
 				ClearAuthStore(EGooglePeopleSettings.client_id);
 				// Because the AuthorizeAsync Task (creating browser in defaultcredentials) might just come to fluke and returns
 				// still the the user has not confirmed granting access for our app.
-				if (Task.Factory.StartNew(() => { InitAsync(EGooglePeopleSettings.client_id, EGooglePeopleSettings.client_secret, EGooglePeopleSettings.client_user); }).Wait(300000, _tokCancel.Token))
+				if (Task.Factory.StartNew(() => { InitAsync(EGooglePeopleSettings.client_id, EGooglePeopleSettings.client_secret, EGooglePeopleSettings.client_user); }).Wait(EStatics.iTimeoutSecondsOpenSourceDatabase * 1000, _tokCancel.Token))
 					return E_RESULT_CODES.eOK;
 
 				return E_RESULT_CODES.eWAITTIMEOUT;
@@ -188,7 +188,7 @@ namespace EGooglePeopleReplicator
 					null
 					);
 
-				if (webTask.Wait(300000, _tokCancel.Token))
+				if (webTask.Wait(EStatics.iTimeoutSecondsOpenSourceDatabase * 1000, _tokCancel.Token))
 					credential = webTask.Result;
 			}
 			catch (TokenResponseException trex)

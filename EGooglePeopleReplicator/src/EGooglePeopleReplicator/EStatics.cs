@@ -28,8 +28,7 @@ namespace EGooglePeopleReplicator
         {
             // Each client id gets its own subfolder: client id abc, with the assembly in folder X,
             // gives X\GoogleAuthStore\abc.
-            var googleAuthStorePath = Path.Combine(GoogleAuthStorePathInternal, sClientId);
-            return googleAuthStorePath;
+            return Path.Combine(GoogleAuthStorePathInternal, sClientId);
         }
 
         internal static string GoogleAuthStorePathInternal
@@ -59,13 +58,12 @@ namespace EGooglePeopleReplicator
                 {
                     // The exception is only traced and not rethrown, so the caller always gets a
                     // path.
-                    EGooglePeopleLog.Trace($"Using fallback path.", ex);
+                    EGooglePeopleLog.Trace("Using fallback path.", ex);
                 }
                 
                 // Fallback: Use LocalApplicationData for user-specific storage when executing assembly location fails
                 var localAppDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-                var fallbackPath = Path.Combine(localAppDataPath, "jallavik", "MetaServer5", GOOGLEAUTHSTORE);
-                return fallbackPath;
+                return Path.Combine(localAppDataPath, "jallavik", "MetaServer5", GOOGLEAUTHSTORE);
             }
         }
 
