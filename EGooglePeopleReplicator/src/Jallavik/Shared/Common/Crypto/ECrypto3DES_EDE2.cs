@@ -36,7 +36,7 @@ namespace Jallavik.Shared.Common.Crypto
         private uint GetUint(byte by1, byte by2, byte by3, byte by4)
         {
             // Builds a big-endian word: bytes 1, 2, 3 and 4 give 16909060.
-            return ((uint)by1 << 24) + ((uint)by2 << 16) + ((uint)by3 << 8) + (uint)by4;
+            return ((uint)by1 << 24) + ((uint)by2 << 16) + ((uint)by3 << 8) + by4;
         }
 
         /// <summary>
@@ -45,10 +45,10 @@ namespace Jallavik.Shared.Common.Crypto
         /// </summary>
         private void PutUint(ref byte by0, ref byte by1, ref byte by2, ref byte by3, byte byxor0, byte byxor1, byte byxor2, byte byxor3, uint uivalue)
         {
-            by0 = (byte)(CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 3));
-            by1 = (byte)(CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 2));
-            by2 = (byte)(CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 1));
-            by3 = (byte)(CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 0));
+            by0 = CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 3);
+            by1 = CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 2);
+            by2 = CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 1);
+            by3 = CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 0);
             by0 = (byte)(by0 ^ byxor0);
             by1 = (byte)(by1 ^ byxor1);
             by2 = (byte)(by2 ^ byxor2);
@@ -57,26 +57,26 @@ namespace Jallavik.Shared.Common.Crypto
 
         private void PutUint(ref byte by0, ref byte by1, ref byte by2, ref byte by3, uint uivalue)
         {
-            by0 = (byte)(CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 3));
-            by1 = (byte)(CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 2));
-            by2 = (byte)(CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 1));
-            by3 = (byte)(CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 0));
+            by0 = CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 3);
+            by1 = CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 2);
+            by2 = CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 1);
+            by3 = CRYPTOPP_GET_BYTE_AS_BYTE(uivalue, 0);
         }
 
         private void IPERM(ref uint left, ref uint right)
         {
             right = ECryptoDES.rotlFixed(right, 4);
-            uint num = (left ^ right) & 4042322160u;
-            left ^= num; right = ECryptoDES.rotrFixed(right ^ num, 20);
-            num = (left ^ right) & 4294901760u;
-            left ^= num; right = ECryptoDES.rotrFixed(right ^ num, 18);
-            num = (left ^ right) & 858993459u;
-            left ^= num; right = ECryptoDES.rotrFixed(right ^ num, 6);
-            num = (left ^ right) & 16711935u;
-            left ^= num; right = ECryptoDES.rotlFixed(right ^ num, 9);
-            num = (left ^ right) & 2863311530u;
-            left = ECryptoDES.rotlFixed(left ^ num, 1);
-            right ^= num;
+            uint u = (left ^ right) & 0xf0f0f0f0;
+            left ^= u; right = ECryptoDES.rotrFixed(right ^ u, 20);
+            u = (left ^ right) & 0xffff0000;
+            left ^= u; right = ECryptoDES.rotrFixed(right ^ u, 18);
+            u = (left ^ right) & 0x33333333;
+            left ^= u; right = ECryptoDES.rotrFixed(right ^ u, 6);
+            u = (left ^ right) & 0x00ff00ff;
+            left ^= u; right = ECryptoDES.rotlFixed(right ^ u, 9);
+            u = (left ^ right) & 0xaaaaaaaa;
+            left = ECryptoDES.rotlFixed(left ^ u, 1);
+            right ^= u;
             
         }
 
@@ -87,16 +87,16 @@ namespace Jallavik.Shared.Common.Crypto
         private void FPERM(ref uint left, ref uint right)
         {
             right = ECryptoDES.rotrFixed(right, 1);
-            uint num = (left ^ right) & 2863311530u;
-            right ^= num; left = ECryptoDES.rotrFixed(left ^ num, 9);
-            num = (left ^ right) & 16711935u;
-            right ^= num; left = ECryptoDES.rotlFixed(left ^ num, 6);
-            num = (left ^ right) & 858993459u;
-            right ^= num; left = ECryptoDES.rotlFixed(left ^ num, 18);
-            num = (left ^ right) & 4294901760u;
-            right ^= num; left = ECryptoDES.rotlFixed(left ^ num, 20);
-            num = (left ^ right) & 4042322160u;
-            right ^= num; left = ECryptoDES.rotrFixed(left ^ num, 4);
+            uint u = (left ^ right) & 0xaaaaaaaa;
+            right ^= u; left = ECryptoDES.rotrFixed(left ^ u, 9);
+            u = (left ^ right) & 0x00ff00ff;
+            right ^= u; left = ECryptoDES.rotlFixed(left ^ u, 6);
+            u = (left ^ right) & 0x33333333;
+            right ^= u; left = ECryptoDES.rotlFixed(left ^ u, 18);
+            u = (left ^ right) & 0xffff0000;
+            right ^= u; left = ECryptoDES.rotlFixed(left ^ u, 20);
+            u = (left ^ right) & 0xf0f0f0f0;
+            right ^= u; left = ECryptoDES.rotrFixed(left ^ u, 4);
         }
 
         /// <summary>
@@ -106,12 +106,12 @@ namespace Jallavik.Shared.Common.Crypto
         public void UncheckedSetKey(byte[] userKey)
         {
             m_des1.RawSetKey(m_dir, userKey);
-            byte[] array = new byte[userKey.Length - 8];
+            byte[] keyback = new byte[userKey.Length - 8];
             for (int i = 0; i < userKey.Length - 8; i++) 
             {
-                array[i] = userKey[i + 8];
+                keyback[i] = userKey[i + 8];
             }
-            m_des2.RawSetKey(ReverseCipherDir(m_dir), array);
+            m_des2.RawSetKey(ReverseCipherDir(m_dir), keyback);
         }
 
         public void ProcessAndXorBlock(byte[] inBlock, byte[] xorBlock, ref byte[] outBlock)
@@ -134,8 +134,8 @@ namespace Jallavik.Shared.Common.Crypto
                 PutUint(ref outBlock[4], ref outBlock[5], ref outBlock[6], ref outBlock[7], left);
                 return;
             }
-            PutUint(ref outBlock[0], ref outBlock[1], ref outBlock[2], ref outBlock[3], (byte)xorBlock[0], (byte)xorBlock[1], (byte)xorBlock[2], (byte)xorBlock[3], right);
-            PutUint(ref outBlock[4], ref outBlock[5], ref outBlock[6], ref outBlock[7], (byte)xorBlock[4], (byte)xorBlock[5], (byte)xorBlock[6], (byte)xorBlock[7], left);
+            PutUint(ref outBlock[0], ref outBlock[1], ref outBlock[2], ref outBlock[3], xorBlock[0], xorBlock[1], xorBlock[2], xorBlock[3], right);
+            PutUint(ref outBlock[4], ref outBlock[5], ref outBlock[6], ref outBlock[7], xorBlock[4], xorBlock[5], xorBlock[6], xorBlock[7], left);
         }
     }
 }

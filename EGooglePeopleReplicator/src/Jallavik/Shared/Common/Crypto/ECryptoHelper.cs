@@ -26,50 +26,50 @@ namespace Jallavik.Shared.Common.Crypto
             {
                 throw new Exception("Mash: output legnth too large");
             }
-            int num = 20;
-            int num2 = RoundUpToMultipleOf(byout.Length, num);
-            byte[] array2 = new byte[num2];
+            int iDigestSize = 20;
+            int iBufSize = RoundUpToMultipleOf(byout.Length, iDigestSize);
+            byte[] byPrev = new byte[iBufSize];
             // The scratch buffer holds the counter plus the input, so the input may be at most
             // five times the rounded size minus 2 bytes: 198 bytes for a 24-byte output.
-            byte[] array3 = new byte[num2 * 5];
-            byte[] array4 = new byte[num2];
-            SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider();
-            for (int i = 0; i < byout.Length; i += num)
+            byte[] byHashInput = new byte[iBufSize * 5];
+            byte[] byBuf = new byte[iBufSize];
+            SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
+            for (int i = 0; i < byout.Length; i += iDigestSize)
             {
-                array3[0] = (byte)(i >> 8);
-                array3[1] = (byte)(i);
+                byHashInput[0] = (byte)(i >> 8);
+                byHashInput[1] = (byte)(i);
                 for (int j = 0; j < byin.Length; j++)
                 {
-                    array3[j + 2] = byin[j];
+                    byHashInput[j + 2] = byin[j];
                 }
-                byte[] array5 = sHA1CryptoServiceProvider.ComputeHash(array3, 0, 2 + byin.Length);
-                for (int k = 0; k < array5.Length; k++)
+                byte[] byHash = sha1.ComputeHash(byHashInput, 0, 2 + byin.Length);
+                for (int k = 0; k < byHash.Length; k++)
                 {
-                    array4[i + k] = array5[k];
+                    byBuf[i + k] = byHash[k];
                 }
             }
             // With iterations of 1 or less, only the first pass runs.
             while (iterations-- > 1)
             {
-                array2 = CopyBytes(array4, 0, num2);
-                for (int i = 0; i < num2; i += num)
+                byPrev = CopyBytes(byBuf, 0, iBufSize);
+                for (int i = 0; i < iBufSize; i += iDigestSize)
                 {
-                    array3[0] = (byte)(i >> 8);
-                    array3[1] = (byte)(i);
-                    for (int j = 0; j < array2.Length; j++)
+                    byHashInput[0] = (byte)(i >> 8);
+                    byHashInput[1] = (byte)(i);
+                    for (int j = 0; j < byPrev.Length; j++)
                     {
-                        array3[j + 2] = array2[j];
+                        byHashInput[j + 2] = byPrev[j];
                     }
-                    byte[] array6 = sHA1CryptoServiceProvider.ComputeHash(array3, 0, 2 + array2.Length);
-                    for (int k = 0; k < array6.Length; k++)
+                    byte[] byHash = sha1.ComputeHash(byHashInput, 0, 2 + byPrev.Length);
+                    for (int k = 0; k < byHash.Length; k++)
                     {
-                        array4[i + k] = array6[k];
+                        byBuf[i + k] = byHash[k];
                     }
                 }
             }
             for (int i = 0; i < byout.Length; i++)
             {
-                byout[i] = array4[i];
+                byout[i] = byBuf[i];
             }
         }
 
@@ -83,21 +83,21 @@ namespace Jallavik.Shared.Common.Crypto
             {
                 return 0u;
             }
-            uint num = 0u;
-            uint num2 = 32u;
-            while (num2 - num > 8u)
+            uint uiLow = 0u;
+            uint uiHigh = 32u;
+            while (uiHigh - uiLow > 8u)
             {
-                uint num3 = (num + num2) / 2u;
-                if (ival >> (int)((byte)num3) != 0)
+                uint uiMid = (uiLow + uiHigh) / 2u;
+                if (ival >> (int)uiMid != 0)
                 {
-                    num = num3;
+                    uiLow = uiMid;
                 }
                 else
                 {
-                    num2 = num3;
+                    uiHigh = uiMid;
                 }
             }
-            return num2 / 8u;
+            return uiHigh / 8u;
         }
 
         public static bool IsPowerOf2(int num)
@@ -153,32 +153,32 @@ namespace Jallavik.Shared.Common.Crypto
         /// </summary>
         public static void GenerateKeyIV(byte[] passphrase, byte[] salt, ref byte[] key, ref byte[] IV)
         {
-            byte[] array = new byte[passphrase.Length + salt.Length];
+            byte[] byPassSalt = new byte[passphrase.Length + salt.Length];
             for (int i = 0; i < passphrase.Length; i++)
             {
-                array[i] = passphrase[i];
+                byPassSalt[i] = passphrase[i];
             }
             for (int i = 0; i < salt.Length; i++)
             {
-                array[i + passphrase.Length] = salt[i];
+                byPassSalt[i + passphrase.Length] = salt[i];
             }
-            byte[] array2 = new byte[24];
-            Mash(array, ref array2, 200);
+            byte[] byKeyIV = new byte[24];
+            Mash(byPassSalt, ref byKeyIV, 200);
             for (int i = 0; i < 16; i++)
             {
-                key[i] = array2[i];
+                key[i] = byKeyIV[i];
             }
             for (int i = 0; i < 8; i++)
             {
-                IV[i] = array2[i + 16];
+                IV[i] = byKeyIV[i + 16];
             }
         }
 
         public static void DefaultHash(byte[] byIn, ref byte[] byOut)
         {
-            SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider();
+            SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
             // byOut is replaced by a new 20-byte digest; its old contents and size are ignored.
-            byOut = sHA1CryptoServiceProvider.ComputeHash(byIn, 0, byIn.Length);
+            byOut = sha1.ComputeHash(byIn, 0, byIn.Length);
         }
 
         public static string DataToHex(byte[] bytes)
@@ -204,22 +204,22 @@ namespace Jallavik.Shared.Common.Crypto
             {
                 hexString = "0" + hexString;
             }
-            byte[] array = new byte[hexString.Length / 2];
-            for (int i = 0; i < array.Length; i++)
+            byte[] data = new byte[hexString.Length / 2];
+            for (int i = 0; i < data.Length; i++)
             {
-                array[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
+                data[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
             }
-            return array;
+            return data;
         }
 
         public static byte[] CopyBytes(byte[] byIn, int iOffset, int iCount)
         {
-            byte[] array = new byte[iCount];
+            byte[] byOut = new byte[iCount];
             for (int i = 0; i < iCount; i++)
             {
-                array[i] = byIn[i + iOffset];
+                byOut[i] = byIn[i + iOffset];
             }
-            return array;
+            return byOut;
         }
 
         public static void CopyBytes(byte[] byIn, int iOffset, int iCount, ref byte[] byOut, int iOutOffset)
@@ -236,10 +236,10 @@ namespace Jallavik.Shared.Common.Crypto
         /// </summary>
         public static void xorbuf(ref byte[] buf, byte[] mask, uint count)
         {
-            uint num = 0u;
-            while (num < count)
+            uint i = 0u;
+            while (i < count)
             {
-                buf[(int)num] ^= mask[(int)num]; num += 1;
+                buf[i] ^= mask[i]; i += 1;
             }
         }
 

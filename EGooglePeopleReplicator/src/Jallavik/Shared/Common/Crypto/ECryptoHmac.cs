@@ -79,18 +79,18 @@ namespace Jallavik.Shared.Common.Crypto
             {
                 KeyInnerHash();
             }
-            byte[] array = m_hash.Final();
-            ECryptoHelper.CopyBytes(array, 0, array.Length, ref m_buf, AccessInnerHash);
-            System.Array.Resize<byte>(ref array, Blocksize);
-            ECryptoHelper.CopyBytes(m_buf, AccessOpad, Blocksize, ref array, 0);
-            m_hash.Update(array);
+            byte[] data = m_hash.Final();
+            ECryptoHelper.CopyBytes(data, 0, data.Length, ref m_buf, AccessInnerHash);
+            System.Array.Resize<byte>(ref data, Blocksize);
+            ECryptoHelper.CopyBytes(m_buf, AccessOpad, Blocksize, ref data, 0);
+            m_hash.Update(data);
             // Array.Resize makes a new array here, so the 64-byte outer pad already handed to the
             // hash is not overwritten by the digest copied next.
-            System.Array.Resize<byte>(ref array, Digestsize);
-            ECryptoHelper.CopyBytes(m_buf, AccessInnerHash, Digestsize, ref array, 0); m_hash.Update(array);
-            array = m_hash.TruncatedFinal(iSize);
+            System.Array.Resize<byte>(ref data, Digestsize);
+            ECryptoHelper.CopyBytes(m_buf, AccessInnerHash, Digestsize, ref data, 0); m_hash.Update(data);
+            data = m_hash.TruncatedFinal(iSize);
             m_innerHashKeyed = false;
-            return array;
+            return data;
         }
     }
 }

@@ -25,8 +25,8 @@ namespace Jallavik.Shared.Common.Crypto
 
         public byte[] Final()
         {
-            SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider();
-            byte[] result = sHA1CryptoServiceProvider.ComputeHash(m_data, 0, m_data.Length);
+            SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
+            byte[] result = sha1.ComputeHash(m_data, 0, m_data.Length);
             Restart();
             return result;
         }
@@ -37,11 +37,11 @@ namespace Jallavik.Shared.Common.Crypto
         /// </summary>
         public byte[] TruncatedFinal(int iSize)
         {
-            SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider();
-            byte[] array = sHA1CryptoServiceProvider.ComputeHash(m_data, 0, m_data.Length);
+            SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
+            byte[] digest = sha1.ComputeHash(m_data, 0, m_data.Length);
             Restart();
-            System.Array.Resize<byte>(ref array, iSize);
-            return array;
+            System.Array.Resize<byte>(ref digest, iSize);
+            return digest;
         }
 
         public void Restart()
