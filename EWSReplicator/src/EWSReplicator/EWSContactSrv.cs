@@ -130,13 +130,13 @@ namespace EWSReplicator
         /// The second parameter is the user data XML; the server version is stored so attribute
         /// lists match what this server supports.
         /// </summary>
-        public E_RESULT_CODES OpenSourceDatabase(string sParameter0, string sParameter1)
+        public E_RESULT_CODES OpenSourceDatabase(string bstrElementName, string bstrFilterExpression)
         {
             try
             {
                 _Contacts = null;
 
-                UserDataFromXml.GetUserData(sParameter1);
+                UserDataFromXml.GetUserData(bstrFilterExpression);
                 _ews = Service.ConnectToService(UserDataFromXml.UserData,_TraceListener);
 
                 if (_ews != null)

@@ -331,7 +331,7 @@ namespace EWSReplicator
 
         public IEnumerator GetEnumerator()
         {
-            return (IEnumerator)_ContactItemsEnumerator;
+            return _ContactItemsEnumerator;
         }
 
         public object this[Int32 Index]

@@ -140,8 +140,7 @@ namespace EWSReplicator
 
 			try
 			{
-				int iMainFolderSize;
-				iMainFolderSize = FindMainFolders(service, WellKnownFolderName.MsgFolderRoot, view, nodeRoot);
+				FindMainFolders(service, WellKnownFolderName.MsgFolderRoot, view, nodeRoot);
 			}
 			catch (Exception ex)
 			{
@@ -159,8 +158,7 @@ namespace EWSReplicator
 			try
 			{
 				//Public folders
-				int iMainFolderSize;
-				iMainFolderSize = FindMainFolders(service, WellKnownFolderName.PublicFoldersRoot, view, nodeRoot);
+				FindMainFolders(service, WellKnownFolderName.PublicFoldersRoot, view, nodeRoot);
 			}
 			catch (Exception ex)
 			{

@@ -104,7 +104,6 @@ namespace EWSReplicator
 			UserData.SecProtoType = GetSecurityType(secStyle);
 			//
 
-            sUri = GetInnerText(xml, "/authentication/password");
             string encryptedPassword = GetInnerText(xml, "/authentication/password");
 
 			string decrypted = encryptedPassword;
