@@ -203,7 +203,7 @@ namespace EAranesReplicator
 			if (bstrKey == @"DatabaseID")
 				return EAranesConfig.DB_ID;
 			if (bstrKey == @"StoreID")
-				return "AAM";
+				return EAranesConfig.ENTRYIDSTORE;
 
 			string sXPath = EAranesConfig.GetXPath(bstrKey, _idxPerson);
 			if (sXPath != null)
