@@ -31,7 +31,7 @@ namespace NfonReplicator
 
             string requestUri = $"{cfg.scheme}://{cfg.host}:{cfg.port}{url}";
             WebRequest request = WebRequest.Create(requestUri);
-            ((HttpWebRequest)request).Method = "GET";
+            request.Method = "GET";
             request.ContentType = contentType;
             ((HttpWebRequest)request).Accept = "*/*";
             request.Headers.Add("Authorization", $"NFON-API {cfg.ApiKey}:{signature}");
@@ -42,8 +42,7 @@ namespace NfonReplicator
             using (Stream dataStream = response.GetResponseStream())
             using (StreamReader reader = new StreamReader(dataStream))
             {
-                var sJson = reader.ReadToEnd();
-                return sJson;
+                return reader.ReadToEnd();
             }
         }
 
